@@ -1,0 +1,31 @@
+namespace ThermoAccess.Util;
+
+public static class PrimitiveUtils
+{
+    /// <summary>
+    /// Returns null instead of throwing when the text is not a valid integer.
+    /// </summary>
+    public static int? ToInt(string s)
+    {
+        if (int.TryParse(s, out var v))
+        {
+            return v;
+        }
+
+        return null;
+    }
+     
+    /// <summary>
+    /// Returns null when the text does not parse. The parse uses the current culture's number
+    /// format.
+    /// </summary>
+    public static double? ToDouble(string s)
+    {
+        if (double.TryParse(s, out var v))
+        {
+            return v;
+        }
+
+        return null;
+    }
+}
