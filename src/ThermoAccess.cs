@@ -127,9 +127,7 @@ namespace ThermoAccess
             if (string.IsNullOrEmpty(parserOptions.output))
             {
                 var inputRawFile = parserOptions.inputFile;
-                var defaultOutputFile = Path.GetDirectoryName(inputRawFile)
-                                        + Path.DirectorySeparatorChar
-                                        + Path.GetFileNameWithoutExtension(inputRawFile) + ".mzdb";
+                var defaultOutputFile = Path.ChangeExtension(inputRawFile, ".mzdb");
                 parserOptions.output = defaultOutputFile;
             }
 

@@ -6,6 +6,7 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using System.Linq;
 using ThermoAccess.Params;
+using ThermoAccess.Serialization;
 
 namespace ThermoAccess.Ontology;
 
