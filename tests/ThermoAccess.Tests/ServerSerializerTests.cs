@@ -54,7 +54,7 @@ public class ServerSerializerTests
     [Theory]
     [InlineData(1, "", "Unable to write spectrum of scan 1: KO:disk full", new[] { 0, 1, 3 })]
     [InlineData(2, "-s", "Error Writing MzdbMetaData: disk full", new[] { 0, 2, 3 })]
-    public void AKoReplyStopsTheConversionAndTheFileIsStillClosed(int failingOpcode, string option, string message, int[] opcodes)
+    public async Task AKoReplyStopsTheConversionAndTheFileIsStillClosed(int failingOpcode, string option, string message, int[] opcodes)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -78,7 +78,7 @@ public class ServerSerializerTests
         var port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
 
         var (_, log) = Launcher.Run([.. new[] { "-i", Launcher.Sample("dda_run.raw"), "-o", "x.mzdb", "-p", port, option }.Where(a => a != "")]);
-        fakeServer.Wait();
+        await fakeServer;
         listener.Stop();
 
         Assert.Contains(message, log);
