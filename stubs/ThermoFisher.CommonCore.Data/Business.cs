@@ -79,7 +79,6 @@ public class LogEntry
 {
     public string[] Labels { get; set; } = [];
     public string[] Values { get; set; } = [];
-    public int Length => Values.Length;
 }
 
 public class Reaction
