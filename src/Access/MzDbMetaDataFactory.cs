@@ -2,6 +2,7 @@ using System.Globalization;
 using ThermoAccess.Model;
 using ThermoAccess.Ontology;
 using ThermoFisher.CommonCore.Data.Interfaces;
+using static ThermoAccess.Util.PrimitiveUtils;
 
 namespace ThermoAccess.Access;
 
@@ -56,13 +57,13 @@ public class MzDbMetaDataFactory
 
         var sample = new Sample(string.IsNullOrEmpty(sampleInformation.SampleName) ? runName : sampleInformation.SampleName);
         paramsManager.AddCvParam(sample, CVAccessions.SAMPLE_NBR, sampleInformation.SampleId);
-        paramsManager.AddCvParam(sample, CVAccessions.SAMPLE_VOL, Format(sampleInformation.SampleVolume));
+        paramsManager.AddCvParam(sample, CVAccessions.SAMPLE_VOL, ToInvariantString(sampleInformation.SampleVolume));
         sample.userParams.Add(paramsManager.GetOrCreateUserParamForName("vial", ParamsManager.stringType,
             sampleInformation.Vial));
         sample.userParams.Add(paramsManager.GetOrCreateUserParamForName("injection volume", ParamsManager.doubleType,
-            Format(sampleInformation.InjectionVolume)));
+            ToInvariantString(sampleInformation.InjectionVolume)));
         sample.userParams.Add(paramsManager.GetOrCreateUserParamForName("dilution factor", ParamsManager.doubleType,
-            Format(sampleInformation.DilutionFactor)));
+            ToInvariantString(sampleInformation.DilutionFactor)));
         metaData.samples.Add(sample);
 
         var xcalibur = new Software(XCALIBUR, instrumentData.SoftwareVersion);
@@ -89,10 +90,5 @@ public class MzDbMetaDataFactory
         metaData.cvUnits = paramsManager.GetUsedCvUnits();
         metaData.userTerms = paramsManager.GetUsedUserTerms();
         return metaData;
-    }
-
-    private static string Format(double value)
-    {
-        return value.ToString(CultureInfo.InvariantCulture);
     }
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using log4net;
 using ThermoAccess.Model;
 using ThermoAccess.Ontology;
@@ -8,6 +7,7 @@ using ThermoAccess.Util;
 using ThermoFisher.CommonCore.Data.Business;
 using ThermoFisher.CommonCore.Data.FilterEnums;
 using ThermoFisher.CommonCore.Data.Interfaces;
+using static ThermoAccess.Util.PrimitiveUtils;
 
 namespace ThermoAccess.Access;
 
@@ -102,7 +102,10 @@ public class SpectrumWriter
     private SpectrumData CreateSpectrumData(int scanNumber, int msLevel, ScanStatistics stats, out DataMode mode)
     {
         SpectrumData data;
-        var centroids = _rawFile.GetCentroidStream(scanNumber, false);
+        // Fitted levels are never centroid levels, so the stream is read only where it may be used.
+        var centroids = stats.IsCentroidScan || _options.UsePeakPickingForMs(msLevel)
+            ? _rawFile.GetCentroidStream(scanNumber, false)
+            : null;
         if (!stats.IsCentroidScan && _options.UseFittedModeForMs(msLevel))
         {
             var scan = _rawFile.GetSegmentedScanFromScanNumber(scanNumber, stats);
@@ -115,7 +118,7 @@ public class SpectrumWriter
             };
             mode = DataMode.Fitted;
         }
-        else if (centroids.Length > 0 && (stats.IsCentroidScan || _options.UsePeakPickingForMs(msLevel)))
+        else if (centroids is { Length: > 0 })
         {
             data = new SpectrumData(centroids.Masses, centroids.Intensities.Select(i => (float)i).ToArray());
             mode = DataMode.Centroid;
@@ -156,18 +159,18 @@ public class SpectrumWriter
             filter.Polarity == PolarityType.Negative ? CVAccessions.SCAN_NEGATIVE : CVAccessions.SCAN_POSITIVE);
         paramsManager.AddCvParam(spectrumParams,
             mode == DataMode.Profile ? CVAccessions.SCAN_PROFILE : CVAccessions.SCAN_CENTROID);
-        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_BASE_PEAK_MASS, Format(stats.BasePeakMass), CVAccessions.UNIT_MOZ);
-        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_BASE_PEAK_INTENSITY, Format(stats.BasePeakIntensity));
-        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_TIC, Format(stats.TIC));
+        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_BASE_PEAK_MASS, ToInvariantString(stats.BasePeakMass), CVAccessions.UNIT_MOZ);
+        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_BASE_PEAK_INTENSITY, ToInvariantString(stats.BasePeakIntensity));
+        paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_TIC, ToInvariantString(stats.TIC));
         if (mzList.Length > 0)
         {
-            paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_LOWEST_MASS, Format(mzList.First()), CVAccessions.UNIT_MOZ);
-            paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_HIGHEST_MASS, Format(mzList.Last()), CVAccessions.UNIT_MOZ);
+            paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_LOWEST_MASS, ToInvariantString(mzList.First()), CVAccessions.UNIT_MOZ);
+            paramsManager.AddCvParam(spectrumParams, CVAccessions.SCAN_HIGHEST_MASS, ToInvariantString(mzList.Last()), CVAccessions.UNIT_MOZ);
         }
 
         var scanList = header.scanList;
         paramsManager.AddCvParam(scanList, CVAccessions.SCAN_NO_COMBINATION);
-        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_START_TIME, Format(stats.StartTime), CVAccessions.UNIT_MINUTE);
+        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_START_TIME, ToInvariantString(stats.StartTime), CVAccessions.UNIT_MINUTE);
         paramsManager.AddCvParam(scanList, CVAccessions.SCAN_FILTER_TEXT, filter.ToString());
         var scanEvent = GetTrailerValue(trailer, SCAN_EVENT);
         if (scanEvent.Length > 0)
@@ -177,15 +180,15 @@ public class SpectrumWriter
         var injectionTime = PrimitiveUtils.ToDouble(GetTrailerValue(trailer, ION_INJECTION_TIME));
         if (injectionTime.HasValue)
         {
-            paramsManager.AddCvParam(scanList, CVAccessions.SCAN_ION_INJECTION_TIME, Format(injectionTime.Value),
+            paramsManager.AddCvParam(scanList, CVAccessions.SCAN_ION_INJECTION_TIME, ToInvariantString(injectionTime.Value),
                 CVAccessions.UNIT_MILLISECOND);
         }
-        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_WINDOW_LOWER_LIMIT, Format(stats.LowMass), CVAccessions.UNIT_MOZ);
-        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_WINDOW_UPPER_LIMIT, Format(stats.HighMass), CVAccessions.UNIT_MOZ);
+        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_WINDOW_LOWER_LIMIT, ToInvariantString(stats.LowMass), CVAccessions.UNIT_MOZ);
+        paramsManager.AddCvParam(scanList, CVAccessions.SCAN_WINDOW_UPPER_LIMIT, ToInvariantString(stats.HighMass), CVAccessions.UNIT_MOZ);
         if (filter.CompensationVoltage == TriState.On)
         {
             paramsManager.AddCvParam(scanList, CVAccessions.SCAN_FAIMS_COMPOSENTION_COLTAGE,
-                Format(filter.CompensationVoltageValue(0)));
+                ToInvariantString(filter.CompensationVoltageValue(0)));
         }
 
         if (msLevel > 1 && filter.MassCount > 0)
@@ -208,17 +211,17 @@ public class SpectrumWriter
         }
 
         var precursor = header.precursor = new ParamContainer();
-        var halfIsolationWidth = Format(reaction.IsolationWidth / 2);
-        paramsManager.AddCvParam(precursor, CVAccessions.IW_TARGET_MASS, Format(reaction.PrecursorMass), CVAccessions.UNIT_MOZ);
+        var halfIsolationWidth = ToInvariantString(reaction.IsolationWidth / 2);
+        paramsManager.AddCvParam(precursor, CVAccessions.IW_TARGET_MASS, ToInvariantString(reaction.PrecursorMass), CVAccessions.UNIT_MOZ);
         paramsManager.AddCvParam(precursor, CVAccessions.IW_LOWER_OFFSET, halfIsolationWidth, CVAccessions.UNIT_MOZ);
         paramsManager.AddCvParam(precursor, CVAccessions.IW_UPPER_OFFSET, halfIsolationWidth, CVAccessions.UNIT_MOZ);
-        paramsManager.AddCvParam(precursor, CVAccessions.SEL_ION_MASS, Format(precursorMz), CVAccessions.UNIT_MOZ);
+        paramsManager.AddCvParam(precursor, CVAccessions.SEL_ION_MASS, ToInvariantString(precursorMz), CVAccessions.UNIT_MOZ);
         if (charge > 0)
         {
             paramsManager.AddCvParam(precursor, CVAccessions.SEL_ION_CHARGE, charge.ToString());
         }
         paramsManager.AddCvParam(precursor, CVAccessions.GetActivationTypeAccession(reaction.ActivationType));
-        paramsManager.AddCvParam(precursor, CVAccessions.COLLISION_ENERGY, Format(reaction.CollisionEnergy), CVAccessions.UNIT_EV);
+        paramsManager.AddCvParam(precursor, CVAccessions.COLLISION_ENERGY, ToInvariantString(reaction.CollisionEnergy), CVAccessions.UNIT_EV);
     }
 
     /// <summary>
@@ -256,10 +259,5 @@ public class SpectrumWriter
         {
             list.Add(value);
         }
-    }
-
-    private static string Format(double value)
-    {
-        return value.ToString(CultureInfo.InvariantCulture);
     }
 }

@@ -28,4 +28,12 @@ public static class PrimitiveUtils
 
         return null;
     }
+
+    /// <summary>
+    /// Formats a number the same way whatever the current culture, as param values are written.
+    /// </summary>
+    public static string ToInvariantString(double value)
+    {
+        return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
 }
