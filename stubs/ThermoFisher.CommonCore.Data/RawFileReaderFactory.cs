@@ -79,13 +79,13 @@ public class RawFile : IRawDataPlus
         var stats = Scans.Select(s => s.Statistics).ToList();
         RunHeaderEx = new RunHeader
         {
-            FirstSpectrum = Scans.Count > 0 ? 1 : 0,
+            FirstSpectrum = Math.Min(1, Scans.Count),
             LastSpectrum = Scans.Count,
             SpectraCount = Scans.Count,
-            StartTime = stats.Count > 0 ? stats.First().StartTime : 0,
-            EndTime = stats.Count > 0 ? stats.Last().StartTime : 0,
-            LowMass = stats.Count > 0 ? stats.Min(s => s.LowMass) : 0,
-            HighMass = stats.Count > 0 ? stats.Max(s => s.HighMass) : 0,
+            StartTime = stats.FirstOrDefault()?.StartTime ?? 0,
+            EndTime = stats.LastOrDefault()?.StartTime ?? 0,
+            LowMass = stats.Select(s => s.LowMass).DefaultIfEmpty().Min(),
+            HighMass = stats.Select(s => s.HighMass).DefaultIfEmpty().Max(),
             MassResolution = MassResolution
         };
         IsOpen = true;
