@@ -41,8 +41,8 @@ public class ServerSerializerTests
     [InlineData(null, "Unable to connect to serializer server")]
     public void FailuresToReachOrCreateTheDatabaseStopTheConversion(string? output, string message)
     {
-        using var server = new ServerProcess();
-        var port = output == null ? Launcher.FreePort() : server.Port;
+        using var server = output == null ? null : new ServerProcess();
+        var port = server?.Port ?? Launcher.FreePort();
 
         var (exitCode, log) = Launcher.Run("-i", Launcher.Sample("dda_run.raw"), "-o", output ?? "x.mzdb", "-p", port.ToString());
 
