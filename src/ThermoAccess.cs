@@ -56,8 +56,7 @@ namespace ThermoAccess
             IRawFileThreadManager? rawFileManager = null;
             try
             {
-                // This exception is caught below and only logged, so the program still ends with
-                // exit code 0.
+                // This exception is caught below, logged, and ends the program with exit code 1.
                 if (string.IsNullOrEmpty(inputRawFile))
                 {
                     s_log.Error("No RAW file specified!");
@@ -67,6 +66,7 @@ namespace ThermoAccess
                 if (!File.Exists(inputRawFile))
                 {
                     s_log.Error("The file doesn't exist in the specified location - " + inputRawFile);
+                    Environment.ExitCode = 1;
                     return;
                 }
 
@@ -77,6 +77,7 @@ namespace ThermoAccess
                 if (!rawFile.IsOpen || rawFile.IsError)
                 {
                     s_log.Error("Unable to access the RAW file using the RawFileReader class!");
+                    Environment.ExitCode = 1;
                     return;
                 }
 
@@ -102,6 +103,7 @@ namespace ThermoAccess
             {
                 s_log.Error(" An error occured " + ex.Message);
                 Console.Write(ex.StackTrace);
+                Environment.ExitCode = 1;
             }
             finally
             {

@@ -67,7 +67,7 @@ public class ProgramJobsTests
     {
         var (exitCode, output) = Launcher.Run("-i", Launcher.Sample(file));
 
-        Assert.Equal(0, exitCode);
+        Assert.Equal(1, exitCode);
         Assert.Contains(message, output);
         Assert.DoesNotContain("Connection attempt", output);
     }

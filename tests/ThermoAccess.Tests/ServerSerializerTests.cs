@@ -46,7 +46,7 @@ public class ServerSerializerTests
 
         var (exitCode, log) = Launcher.Run("-i", Launcher.Sample("dda_run.raw"), "-o", output ?? "x.mzdb", "-p", port.ToString());
 
-        Assert.Equal(0, exitCode);
+        Assert.Equal(1, exitCode);
         Assert.Contains(message, log);
         Assert.DoesNotContain("Write Scans", log);
     }
@@ -77,10 +77,11 @@ public class ServerSerializerTests
         });
         var port = ((IPEndPoint)listener.LocalEndpoint).Port.ToString();
 
-        var (_, log) = Launcher.Run([.. new[] { "-i", Launcher.Sample("dda_run.raw"), "-o", "x.mzdb", "-p", port, option }.Where(a => a != "")]);
+        var (exitCode, log) = Launcher.Run([.. new[] { "-i", Launcher.Sample("dda_run.raw"), "-o", "x.mzdb", "-p", port, option }.Where(a => a != "")]);
         await fakeServer;
         listener.Stop();
 
+        Assert.Equal(1, exitCode);
         Assert.Contains(message, log);
         Assert.Equal(opcodes, received);
     }
