@@ -45,8 +45,8 @@ public class ServerSerializer
 
     public bool InitConnexion(int port)
     {
-        // A new socket is created on every call, so a later reconnect drops the reference to the
-        // earlier one.
+        // A new socket is created on every call, so the earlier one is closed first.
+        _clientSocket?.Close();
         _clientSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         int maxAttempts = 10; 
         int nbAttempts = 0; 
@@ -217,25 +217,29 @@ public class ServerSerializer
 
     /// <summary>
     /// When a database is open, opcodes 3 and 4 are sent as the end signal and the server reply is
-    /// returned; streams are disposed only on the path where no database is open.
+    /// returned; streams are disposed only on the path where no database is open. The socket is
+    /// closed on both paths.
     /// </summary>
     public String CloseSerializer() 
     {
         s_log.Info(" **** CLOSE serializer ");
-        ResetOutputBuffer();
         // Write END signal 
         if (_writer != null && _isMzDbInit) {
+            ResetOutputBuffer();
             _writer.WriteInt32(3);
             _writer.WriteInt32(4);
             _writer.Flush();
             Send();
-            return GetResponse();
+            var response = GetResponse();
+            _clientSocket!.Close();
+            return response;
         }
 
         if (_writer != null) {
             _outMemStream!.Dispose();
             _inMemoryStream?.Dispose();
         }
+        _clientSocket?.Close();
         
         return SUCCESS_MSG;
     }

@@ -34,6 +34,7 @@ public class ServerSerializerTests
         var unopened = new ServerSerializer();
         unopened.InitConnexion(server.Port);
         Assert.Equal("OK", unopened.CloseSerializer());
+        Assert.Equal("OK", new ServerSerializer().CloseSerializer());
     }
 
     [Theory]
