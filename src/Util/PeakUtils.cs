@@ -90,9 +90,10 @@ public class PeakUtils
 
                         // This replaces the sampled apex mass with the vertex of a Gaussian fitted
                         // through the apex and its two neighbours. The half-widths below are
-                        // measured from this refined apex.
+                        // measured from this refined apex, or from the sampled apex mass when a
+                        // zero neighbour leaves the fit without a finite vertex.
                         var centroidIsh = GaussianCentroidApex(closest3MassesToApex, closest3IntensitiesToApex);
-                        fittedPeak.apexMoZ = centroidIsh;
+                        fittedPeak.apexMoZ = double.IsFinite(centroidIsh) ? centroidIsh : scanFragment.GetApexMass();
 
                         try
                         {
@@ -340,9 +341,9 @@ public class PeakUtils
 
             if (peakIndexes.IsMissingOnlyLeft())
             {
-                // The lower of the right minimum and masses.Length + 1 bounds the loop below, so
-                // the right minimum itself is left out of this fragment.
-                var foundRightMinIndex = Math.Min(peakIndexes.rightMinIndex, masses.Length + 1);
+                // As for a peak with both minima, the right minimum is clamped to the last valid
+                // index and one is added so the loop includes it.
+                var foundRightMinIndex = Math.Min(peakIndexes.rightMinIndex, masses.Length - 1) + 1;
                 if (foundRightMinIndex <= peakIndexes.apexIndex)
                 {
                     continue;

@@ -30,6 +30,14 @@ public class PeakUtilsTests
     }
 
     [Fact]
+    public void AZeroNeighbourKeepsTheSampledApexAndMeasuresBothHalfWidths()
+    {
+        var peak = Assert.Single(PeakUtils.CreatePeaks([0, 100, 40, 10], [10.0, 10.1, 10.2, 10.3]));
+
+        Assert.Equal([10.1, 0.05, 0.1 * 50 / 60], new[] { peak.apexMoZ, peak.leftHwhm, peak.rightHwhm }, new RoundedComparer());
+    }
+
+    [Fact]
     public void ShortFragmentsGetASimpleSymmetricHalfWidth()
     {
         var twoPoints = Assert.Single(PeakUtils.CreatePeaks([50, 100], [20.0, 20.1]));
