@@ -551,7 +551,7 @@ namespace ThermoAccess
 
             // Parse entry to ensure it doesn't contain invalid characters
             var integerRegex = new System.Text.RegularExpressions.Regex(
-                @"^\(?\s*(\d)?\s*\)?");
+                @"^\(?\s*(\d+)?\s*\)?(,|$)");
             if (!integerRegex.IsMatch(inputString))
                 throw new ThermoAccessException("Invalid characters in spectra mode, msLevel option " + inputString);
             // Split string on commas and convert each substring into int
@@ -567,9 +567,7 @@ namespace ThermoAccess
                     }
 
                     int value;
-                    // A part with no leading digit, such as an empty part from "1,,2" or trailing
-                    // text, is skipped instead of rejected. Only single digits 0 to 9 can be
-                    // captured, so "12" gives level 1.
+                    // An empty part, such as in "1,,2" or "()", is skipped instead of rejected.
                     if (match.Groups[1].Success)
                     {
                         value = int.Parse(match.Groups[1].Value);

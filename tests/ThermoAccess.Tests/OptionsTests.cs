@@ -1,3 +1,5 @@
+using ThermoAccess.Util;
+
 namespace ThermoAccess.Tests;
 
 public class OptionsTests
@@ -14,11 +16,12 @@ public class OptionsTests
     }
 
     [Fact]
-    public void OnlyTheLeadingDigitOfEachLevelIsTaken()
+    public void LevelsAreWholeNumbersEmptyPartsAreSkippedAndOtherTextIsRejected()
     {
-        var options = new ThermoAccessOptions { centroid = "12,,x, 3" };
+        var options = new ThermoAccessOptions { centroid = "(12,, 3)" };
 
-        Assert.Equal([true, false, true], new[] { 1, 2, 3 }.Select(options.UsePeakPickingForMs));
+        Assert.Equal([false, true, true], new[] { 1, 3, 12 }.Select(options.UsePeakPickingForMs));
+        Assert.Throws<ThermoAccessException>(() => new ThermoAccessOptions { centroid = "1,x" }.UsePeakPickingForMs(1));
     }
 
     [Theory]
