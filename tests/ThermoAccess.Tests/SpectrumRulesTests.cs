@@ -41,10 +41,10 @@ public class PeakUtilsTests
     public void ShortFragmentsGetASimpleSymmetricHalfWidth()
     {
         var twoPoints = Assert.Single(PeakUtils.CreatePeaks([50, 100], [20.0, 20.1]));
-        var onePoint = Assert.Single(PeakUtils.CreatePeaks([100, 50], [30.0, 30.1]));
+        var apexFirst = Assert.Single(PeakUtils.CreatePeaks([100, 50], [30.0, 30.1]));
 
         Assert.Equal([20.1, 0.1, 0.1], new[] { twoPoints.apexMoZ, twoPoints.leftHwhm, twoPoints.rightHwhm }, new RoundedComparer());
-        Assert.Equal([30.0, 0.001, 0.001], new[] { onePoint.apexMoZ, onePoint.leftHwhm, onePoint.rightHwhm }, new RoundedComparer());
+        Assert.Equal([30.0, 0.001, 0.001], new[] { apexFirst.apexMoZ, apexFirst.leftHwhm, apexFirst.rightHwhm }, new RoundedComparer());
     }
 
     [Fact]
