@@ -133,8 +133,8 @@ namespace ThermoAccess
                 parserOptions.output = defaultOutputFile;
             }
 
-            var nbrCVParamsReadFromFile = (ParamsManager.GetParamsManager()
-                .LoadOboCsvFile("./Ontology/psi-ms.csv"));
+            var nbrCVParamsReadFromFile = ParamsManager.GetParamsManager()
+                .LoadOboCsvFile("./Ontology/psi-ms.csv");
             if (nbrCVParamsReadFromFile <= 0)
             {
                 s_log.Warn(
@@ -165,7 +165,7 @@ namespace ThermoAccess
                 if (parserOptions.readOnly == false)
                 {
                     // A port of 0, the default when the option is absent, falls back to 8090.
-                    var serializerPort = parserOptions.port != 0 ? parserOptions.port : 8090;
+                    var serializerPort = parserOptions.port != 0 ? parserOptions.port : ServerSerializer.DEFAULT_SERVER_PORT;
                     if (serializer.InitConnexion(serializerPort))
                     {
                         if (serializer.CreateMzDb(parserOptions.output, parserOptions.IsDiaMode()))
@@ -221,9 +221,9 @@ namespace ThermoAccess
                         s_log.Debug(" ---- Write MzdbMetaData result " + resultString);
                         // The server reports failure as a reply starting with "KO:". The text
                         // after that prefix is kept as the error detail.
-                        if (resultString.StartsWith("KO:"))
+                        if (resultString.StartsWith(ServerSerializer.ERROR_MSG_PREFIX))
                         {
-                            errMsg = ("Error Writing MzdbMetaData: " + resultString.Substring(("KO:".Length)));
+                            errMsg = "Error Writing MzdbMetaData: " + resultString.Substring(ServerSerializer.ERROR_MSG_PREFIX.Length);
                         }
                     }
                 }
